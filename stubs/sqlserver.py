@@ -22,7 +22,12 @@ DESCRIPTORS = itertools.count(1)
 
 
 def b_varchar(text):
-    return bytes([len(text)]) + text.encode("utf-16-le")
+    raw = text.encode("utf-16-le")
+    return bytes([len(raw) // 2]) + raw
+
+
+def us_bytes(raw):
+    return struct.pack("<H", len(raw)) + raw
 
 
 def done(status=0, curcmd=0, count=0):
@@ -49,8 +54,8 @@ def column(values):
     if present and all(isinstance(v, (int, float)) for v in present):
         return b"\x6d\x08", lambda v: b"\x08" + struct.pack("<d", v)
     if present and all(isinstance(v, bytes) for v in present):
-        return b"\xa5" + struct.pack("<H", 8000), lambda v: struct.pack("<H", len(v)) + v
-    return b"\xe7" + struct.pack("<H", 8000) + COLLATION, lambda v: struct.pack("<H", len(str(v)) * 2) + str(v).encode("utf-16-le")
+        return b"\xa5" + struct.pack("<H", 8000), us_bytes
+    return b"\xe7" + struct.pack("<H", 8000) + COLLATION, lambda v: us_bytes(str(v).encode("utf-16-le"))
 
 
 def result_set(names, rows):
