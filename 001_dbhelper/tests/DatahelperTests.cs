@@ -88,6 +88,18 @@ namespace Dranovio.DBHelper.Tests
             jdparam.RemoveAt(0);
             Assert.Equal("@d", jdparam.Dbparams[0].ParameterName);
             Assert.Single(jdparam.Dbparams);
+
+            JDParameter first = new JDParameter(), second = new JDParameter();
+            first.ParameterName = "@f";
+            second.ParameterName = "@s";
+            first.Add();
+            second.Add();
+            first.ParameterName = "@g";
+            first.Add();
+            first.ParameterName = "@e";
+            first.Insert(0);
+            Assert.Equal(new[] { "@e", "@f", "@g" }, Array.ConvertAll(first.Dbparams, p => p.ParameterName));
+            Assert.Equal("@s", second.Dbparams[0].ParameterName);
         }
 
         [Fact]

@@ -15,7 +15,7 @@ namespace Dranovio.DBHelper
         private static string connectionname = DBConfig.ConnectionName;
         private static DbCommand cmd = ((DbConnection)Assembly.Load(assemblyname).CreateInstance(namespacename + "." + connectionname)).CreateCommand();
 
-        private static DbParameter dbparam = cmd.CreateParameter();
+        private DbParameter dbparam = cmd.CreateParameter();
         private List<DbParameter> dbparams = new List<DbParameter>();
 
         public DbParameter this[int index]
@@ -81,6 +81,7 @@ namespace Dranovio.DBHelper
         public void Add()
         {
             this.dbparams.Add(dbparam);
+            dbparam = cmd.CreateParameter();
         }
 
         public void Insert(int index, string pname, DbType dtype, int size, object value)
@@ -114,6 +115,7 @@ namespace Dranovio.DBHelper
         public void Insert(int index)
         {
             this.dbparams.Insert(index, dbparam);
+            dbparam = cmd.CreateParameter();
         }
 
         public void Remove(string pname)
