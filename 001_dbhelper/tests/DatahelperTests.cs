@@ -118,6 +118,8 @@ namespace Dranovio.DBHelper.Tests
             Assert.Equal("", empty.ToString());
             Assert.Equal(0m, empty.ToDecimal());
             Assert.False(empty.ToBoolean());
+            Assert.False(new Jobject(DBNull.Value).ToBoolean());
+            Assert.Equal(DateTime.Now.ToString("yyyy"), empty.ToDateTime("yyyy"));
             Assert.True((DateTime.Now - new Jobject("").ToDateTime()).TotalMinutes < 1);
         }
     }

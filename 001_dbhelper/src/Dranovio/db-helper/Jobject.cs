@@ -57,7 +57,7 @@ namespace Dranovio.DBHelper
             {
                 return Convert.ToDateTime(o).ToString(format);
             }
-            return DateTime.Now.ToString();
+            return DateTime.Now.ToString(format);
         }
         
 
@@ -72,7 +72,11 @@ namespace Dranovio.DBHelper
 
         public bool ToBoolean()
         {
-            return Convert.ToBoolean(o);
+            if (o != null && o.ToString() != "")
+            {
+                return Convert.ToBoolean(o);
+            }
+            return false;
         }
 
         public double ToDouble()

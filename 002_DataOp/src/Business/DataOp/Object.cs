@@ -22,7 +22,11 @@ namespace DataOp
 
         public bool ToBoolean()
         {
-            return Convert.ToBoolean(this.o);
+            if ((((o != null) && (o.ToString() != ""))))
+            {
+                return Convert.ToBoolean(this.o);
+            }
+            return false;
         }
 
         public byte ToByte()
@@ -49,7 +53,7 @@ namespace DataOp
             {
                 return Convert.ToDateTime(this.o).ToString(format);
             }
-            return DateTime.Now.ToString();
+            return DateTime.Now.ToString(format);
         }
 
         public decimal ToDecimal()
