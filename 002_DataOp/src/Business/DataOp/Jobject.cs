@@ -13,7 +13,7 @@ namespace DataOp
 
         public override string ToString()
         {
-            if (((o != null) && (o.ToString() != "")))
+            if (o != null && o.ToString() != "")
             {
                 return o.ToString();
             }
@@ -22,7 +22,7 @@ namespace DataOp
 
         public bool ToBoolean()
         {
-            if ((((o != null) && (o.ToString() != ""))))
+            if (o != null && o.ToString() != "")
             {
                 return Convert.ToBoolean(this.o);
             }
@@ -31,7 +31,7 @@ namespace DataOp
 
         public byte ToByte()
         {
-            if ((((o != null) && (o.ToString() != ""))))
+            if (o != null && o.ToString() != "")
             {
                 return Convert.ToByte(this.o);
             }
@@ -40,7 +40,7 @@ namespace DataOp
 
         public DateTime ToDateTime()
         {
-            if ((((o != null) && (o.ToString() != ""))))
+            if (o != null && o.ToString() != "")
             {
                 return Convert.ToDateTime(this.o);
             }
@@ -49,7 +49,7 @@ namespace DataOp
 
         public string ToDateTime(string format)
         {
-            if ((((o != null) && (o.ToString() != ""))))
+            if (o != null && o.ToString() != "")
             {
                 return Convert.ToDateTime(this.o).ToString(format);
             }
@@ -58,16 +58,16 @@ namespace DataOp
 
         public decimal ToDecimal()
         {
-            if ((((o != null) && (o.ToString() != ""))))
+            if (o != null && o.ToString() != "")
             {
                 return Convert.ToDecimal(this.o);
             }
-            return new decimal(0);
+            return 0;
         }
 
         public double ToDouble()
         {
-            if ((((o != null) && (o.ToString() != ""))))
+            if (o != null && o.ToString() != "")
             {
                 return Convert.ToDouble(this.o);
             }
@@ -76,7 +76,7 @@ namespace DataOp
 
         public int ToInt()
         {
-            if ((((o != null) && (o.ToString() != ""))))
+            if (o != null && o.ToString() != "")
             {
                 return Convert.ToInt32(this.o);
             }
