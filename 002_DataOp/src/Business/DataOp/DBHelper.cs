@@ -31,30 +31,29 @@ namespace DataOp
         public abstract Jobject ExecuteScalar(DbConnection connection, CommandType cmdType, string cmdText, params DbParameter[] commandParameters);
         public DbParameter[] GetCachedParameters(string cacheKey)
         {
-            DbParameter[] array = (DbParameter[])this.parmCache[cacheKey];
-            if (array == null)
+            DbParameter[] cachedParms = (DbParameter[])this.parmCache[cacheKey];
+            if (cachedParms == null)
             {
                 return null;
             }
-            DbParameter[] sourceArray = new DbParameter[array.Length];
+            DbParameter[] clonedParms = new DbParameter[cachedParms.Length];
             int index = 0;
-            int length = array.Length;
-            while (index < length)
+            while (index < cachedParms.Length)
             {
-                sourceArray[index] = (DbParameter)((ICloneable)array[index]).Clone();
+                clonedParms[index] = (DbParameter)((ICloneable)cachedParms[index]).Clone();
                 index++;
             }
-            return sourceArray;
+            return clonedParms;
         }
 
         public DbParameter GetDbParameter(string pname, DbType dtype, int size, object value)
         {
-            DbParameter parameterType = this.GetParameterType();
-            parameterType.ParameterName = pname;
-            parameterType.DbType = dtype;
-            parameterType.Size = size;
-            parameterType.Value = value;
-            return parameterType;
+            DbParameter parameter = this.GetParameterType();
+            parameter.ParameterName = pname;
+            parameter.DbType = dtype;
+            parameter.Size = size;
+            parameter.Value = value;
+            return parameter;
         }
 
         protected abstract DbParameter GetParameterType();

@@ -22,10 +22,10 @@ namespace DataOp
                 {
                     for (int i = 0; i < SQLStringList.Count; i++)
                     {
-                        string str = SQLStringList[i].ToString();
-                        if (str.Trim().Length > 1)
+                        string strsql = SQLStringList[i].ToString();
+                        if (strsql.Trim().Length > 1)
                         {
-                            command.CommandText = str;
+                            command.CommandText = strsql;
                             command.ExecuteNonQuery();
                         }
                     }
@@ -45,9 +45,9 @@ namespace DataOp
             using (OleDbConnection connection = new OleDbConnection(connectionString))
             {
                 base.PrepareCommand(cmd, connection, null, cmdType, cmdText, commandParameters);
-                int num = cmd.ExecuteNonQuery();
+                int val = cmd.ExecuteNonQuery();
                 cmd.Parameters.Clear();
-                return num;
+                return val;
             }
         }
 
@@ -55,18 +55,18 @@ namespace DataOp
         {
             OleDbCommand cmd = new OleDbCommand();
             base.PrepareCommand(cmd, connection, null, cmdType, cmdText, commandParameters);
-            int num = cmd.ExecuteNonQuery();
+            int val = cmd.ExecuteNonQuery();
             cmd.Parameters.Clear();
-            return num;
+            return val;
         }
 
         public override int ExecuteNonQuery(DbTransaction trans, CommandType cmdType, string cmdText, params DbParameter[] commandParameters)
         {
             OleDbCommand cmd = new OleDbCommand();
             base.PrepareCommand(cmd, trans.Connection, trans, cmdType, cmdText, commandParameters);
-            int num = cmd.ExecuteNonQuery();
+            int val = cmd.ExecuteNonQuery();
             cmd.Parameters.Clear();
-            return num;
+            return val;
         }
 
         public override DataSet ExecuteDataSet(string connectionString, string SQLString)
@@ -115,9 +115,9 @@ namespace DataOp
             using (OleDbConnection connection = new OleDbConnection(connectionString))
             {
                 base.PrepareCommand(cmd, connection, null, cmdType, cmdText, commandParameters);
-                Jobject obj2 = new Jobject(cmd.ExecuteScalar());
+                Jobject val = new Jobject(cmd.ExecuteScalar());
                 cmd.Parameters.Clear();
-                return obj2;
+                return val;
             }
         }
 
@@ -125,9 +125,9 @@ namespace DataOp
         {
             OleDbCommand cmd = new OleDbCommand();
             base.PrepareCommand(cmd, connection, null, cmdType, cmdText, commandParameters);
-            Jobject obj2 = new Jobject(cmd.ExecuteScalar());
+            Jobject val = new Jobject(cmd.ExecuteScalar());
             cmd.Parameters.Clear();
-            return obj2;
+            return val;
         }
 
         protected override DbParameter GetParameterType()
@@ -156,10 +156,10 @@ namespace DataOp
                 {
                     for (int i = 0; i < SQLStringList.Count; i++)
                     {
-                        string str = SQLStringList[i].ToString();
-                        if (str.Trim().Length > 1)
+                        string strsql = SQLStringList[i].ToString();
+                        if (strsql.Trim().Length > 1)
                         {
-                            command.CommandText = str;
+                            command.CommandText = strsql;
                             command.ExecuteNonQuery();
                         }
                     }
@@ -179,9 +179,9 @@ namespace DataOp
             using (SqlConnection connection = new SqlConnection(connectionString))
             {
                 base.PrepareCommand(cmd, connection, null, cmdType, cmdText, commandParameters);
-                int num = cmd.ExecuteNonQuery();
+                int val = cmd.ExecuteNonQuery();
                 cmd.Parameters.Clear();
-                return num;
+                return val;
             }
         }
 
@@ -189,18 +189,18 @@ namespace DataOp
         {
             SqlCommand cmd = new SqlCommand();
             base.PrepareCommand(cmd, connection, null, cmdType, cmdText, commandParameters);
-            int num = cmd.ExecuteNonQuery();
+            int val = cmd.ExecuteNonQuery();
             cmd.Parameters.Clear();
-            return num;
+            return val;
         }
 
         public override int ExecuteNonQuery(DbTransaction trans, CommandType cmdType, string cmdText, params DbParameter[] commandParameters)
         {
             SqlCommand cmd = new SqlCommand();
             base.PrepareCommand(cmd, trans.Connection, trans, cmdType, cmdText, commandParameters);
-            int num = cmd.ExecuteNonQuery();
+            int val = cmd.ExecuteNonQuery();
             cmd.Parameters.Clear();
-            return num;
+            return val;
         }
 
         public override DataSet ExecuteDataSet(string connectionString, string SQLString)
@@ -249,9 +249,9 @@ namespace DataOp
             using (SqlConnection connection = new SqlConnection(connectionString))
             {
                 base.PrepareCommand(cmd, connection, null, cmdType, cmdText, commandParameters);
-                Jobject obj2 = new Jobject(cmd.ExecuteScalar());
+                Jobject val = new Jobject(cmd.ExecuteScalar());
                 cmd.Parameters.Clear();
-                return obj2;
+                return val;
             }
         }
 
@@ -259,9 +259,9 @@ namespace DataOp
         {
             SqlCommand cmd = new SqlCommand();
             base.PrepareCommand(cmd, connection, null, cmdType, cmdText, commandParameters);
-            Jobject obj2 = new Jobject(cmd.ExecuteScalar());
+            Jobject val = new Jobject(cmd.ExecuteScalar());
             cmd.Parameters.Clear();
-            return obj2;
+            return val;
         }
     }
 }
