@@ -208,11 +208,11 @@ namespace Dranovio.DBHelper
                     try
                     {
                         connection.Open();
-                        DbDataAdapter command = (DbDataAdapter)Assembly.Load(assemblyname).CreateInstance(namespacename + "." + dataadaptername);
-                        DbCommand cmd = (DbCommand)connection.CreateCommand();
+                        DbDataAdapter adapter = (DbDataAdapter)Assembly.Load(assemblyname).CreateInstance(namespacename + "." + dataadaptername);
+                        DbCommand cmd = connection.CreateCommand();
                         cmd.CommandText = SQLString;
-                        command.SelectCommand = cmd;
-                        command.Fill(ds, "ds");
+                        adapter.SelectCommand = cmd;
+                        adapter.Fill(ds, "ds");
                     }
                     catch (DbException ex)
                     {
