@@ -18,7 +18,7 @@ namespace DataOp
         {
             timer = new Timer();
             m_dbInfo = LoadConfig(false);
-            m_fileOldChange = System.IO.File.GetLastWriteTime(ConfigFilePath);
+            m_fileOldChange = File.GetLastWriteTime(ConfigFilePath);
             timer.Enabled = true;
             timer.Interval = 15000.0;
             timer.AutoReset = true;
